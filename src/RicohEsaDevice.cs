@@ -866,7 +866,7 @@ namespace QuaveVio.DeviceManagement.Plugins.Ricoh
             // Only the returned count and autoRun decide the status below, and TLS is passed as a
             // literal true.
             int status = _ricohWrapper.Refresh(RicohCertPath, RicohCertName, RicohCertPWD, true, deviceContext.Certless, ApplicationTimeout, deviceContext.Address, deviceContext.RemoteInstallPassword, deviceContext.AdminUserName, deviceContext.AdminPassword, ref xletName, ref Version, ref autoRun, ref runstate, ref product);
-            Logger.LogInformation("Ricoh -> Status on Device: {0}, Name: {1}, Version : {2}, AutoRun : {3}, Product :{4}", deviceContext.Address, xletName, Version, autoRun, runstate, product);
+            Logger.LogInformation("Ricoh -> Status on Device: {0}, Name: {1}, Version : {2}, AutoRun : {3}, Product :{5}", deviceContext.Address, xletName, Version, autoRun, runstate, product);
 
             // Stopped is the fallback, so an installed xlet whose autorun text matches no case
             // below is reported as 350.
@@ -925,7 +925,7 @@ namespace QuaveVio.DeviceManagement.Plugins.Ricoh
             Logger.LogVerbose(string.Format("Ricoh -> Getting Status on Device Addr {0}, TLS : {1}, Certification Less: {2}", deviceContext.Address, deviceSSL, deviceContext.Certless));
 
             int status = _ricohWrapper.Refresh(RicohCertPath, RicohCertName, RicohCertPWD, true, deviceContext.Certless, ApplicationTimeout, deviceContext.Address, deviceContext.RemoteInstallPassword, deviceContext.AdminUserName, deviceContext.AdminPassword, ref xletName, ref version, ref autoRun, ref runstate, ref product);
-            Logger.LogInformation("Ricoh -> Status on Device: {0}, Name: {1}, Version : {2}, AutoRun : {3}, Product :{4}", deviceContext.Address, xletName, version, autoRun, runstate, product);
+            Logger.LogInformation("Ricoh -> Status on Device: {0}, Name: {1}, Version : {2}, AutoRun : {3}, Product :{5}", deviceContext.Address, xletName, version, autoRun, runstate, product);
 
             var returnStatus = StatusType.Stopped;
 
