@@ -36,9 +36,13 @@ namespace csRXOPwrapNC
         public int Refresh(string certPath, string certName, string certPwd, bool tls, bool certless, int timeout, string address, string remoteInstallPwd, string adminUser, string adminPwd, ref string xletName, ref string version, ref string autoRun, ref string runstate, ref string product)
         {
             string device = Connect(address, remoteInstallPwd);
-            if (device == null || !Installed(device))
+            if (device == null)
             {
-                return device == null ? -1 : 0;
+                return -1;
+            }
+            if (!Installed(device))
+            {
+                return 0;
             }
             XElement information;
             using (ZipArchive zip = ZipFile.OpenRead(DeviceFile(device, "zip")))
