@@ -1,9 +1,11 @@
 /*
  * Stands in for the printer wrapper csRXOPwrapNC and the printer behind it; no network traffic.
  * Each simulated device is a folder named by its address under RICOH_DEVICE_ROOT (default: the temp
- * folder's ricoh-devices), so a device outlives one run. It keeps the device's password, and for
- * each product id the installed package (<productId>.zip), its state (<productId>.state) and its
- * menu settings (<productId>.menus). Failures are raised through wrapEvent and return -1.
+ * folder's ricoh-devices), so a device outlives one run. It keeps the device's remote-install
+ * password (password), which guards every call, and its admin password (adminPassword), which
+ * ChangePwd changes and VerifyPwd checks; the first call to an address sets both. For each product
+ * id it keeps the installed package (<productId>.zip), its state (<productId>.state) and its menu
+ * settings (<productId>.menus). Failures are raised through wrapEvent and return -1.
  */
 using System;
 using System.IO;
@@ -35,7 +37,7 @@ namespace csRXOPwrapNC
 
         public int Refresh(string certPath, string certName, string certPwd, bool tls, bool certless, int timeout, string address, string remoteInstallPwd, string adminUser, string adminPwd, ref string xletName, ref string version, ref string autoRun, ref string runstate, ref string product)
         {
-            string device = Connect(address, remoteInstallPwd);
+            string device = Connect(address, remoteInstallPwd, adminPwd);
             if (device == null)
             {
                 return -1;
@@ -58,7 +60,7 @@ namespace csRXOPwrapNC
 
         public int Install(string certPath, string certName, string certPwd, bool tls, bool certless, int timeout, string address, string remoteInstallPwd, string adminUser, string adminPwd, string package, bool start)
         {
-            string device = Connect(address, remoteInstallPwd);
+            string device = Connect(address, remoteInstallPwd, adminPwd);
             if (device == null)
             {
                 return -1;
@@ -79,7 +81,7 @@ namespace csRXOPwrapNC
 
         public int Uninstall(string certPath, string certName, string certPwd, bool tls, bool certless, int timeout, string address, string remoteInstallPwd, string adminUser, string adminPwd)
         {
-            return Change(address, remoteInstallPwd, device =>
+            return Change(address, remoteInstallPwd, adminPwd, device =>
             {
                 File.Delete(DeviceFile(device, "zip"));
                 File.Delete(DeviceFile(device, "state"));
@@ -88,17 +90,17 @@ namespace csRXOPwrapNC
 
         public int Start(string certPath, string certName, string certPwd, bool tls, bool certless, int timeout, string address, string remoteInstallPwd, string adminUser, string adminPwd)
         {
-            return Change(address, remoteInstallPwd, device => File.WriteAllText(DeviceFile(device, "state"), "active"));
+            return Change(address, remoteInstallPwd, adminPwd, device => File.WriteAllText(DeviceFile(device, "state"), "active"));
         }
 
         public int Stop(string certPath, string certName, string certPwd, bool tls, bool certless, int timeout, string address, string remoteInstallPwd, string adminUser, string adminPwd)
         {
-            return Change(address, remoteInstallPwd, device => File.WriteAllText(DeviceFile(device, "state"), "destroyed"));
+            return Change(address, remoteInstallPwd, adminPwd, device => File.WriteAllText(DeviceFile(device, "state"), "destroyed"));
         }
 
         public int CVMVersion(string certPath, string certName, string certPwd, bool tls, bool certless, int timeout, string address, string remoteInstallPwd, string adminUser, string adminPwd, ref string version)
         {
-            if (Connect(address, remoteInstallPwd) == null)
+            if (Connect(address, remoteInstallPwd, adminPwd) == null)
             {
                 return -1;
             }
@@ -108,7 +110,7 @@ namespace csRXOPwrapNC
 
         public int UpdateMenus(string certPath, string certName, string certPwd, bool tls, bool certless, int timeout, string address, string remoteInstallPwd, string adminUser, string adminPwd, string drs, int drsPort, int refreshInterval, int enableTrace, int socketTimeout)
         {
-            string device = Connect(address, remoteInstallPwd);
+            string device = Connect(address, remoteInstallPwd, adminPwd);
             if (device == null)
             {
                 return -1;
@@ -126,25 +128,34 @@ namespace csRXOPwrapNC
 
         public int ChangePwd(string certPath, string certName, string certPwd, bool tls, bool certless, int timeout, string address, string remoteInstallPwd, string adminUser, string adminPwd, string newPwd)
         {
-            string device = Connect(address, remoteInstallPwd);
+            string device = Connect(address, remoteInstallPwd, adminPwd);
             if (device == null)
             {
                 return -1;
+            }
+            if (!Matches(device, "adminPassword", adminPwd))
+            {
+                return Fail(address, "Authentication failed");
             }
             if (string.IsNullOrEmpty(newPwd))
             {
                 return Fail(address, "Password change failed: new password is empty");
             }
-            File.WriteAllText(Path.Combine(device, "password"), newPwd);
+            File.WriteAllText(Path.Combine(device, "adminPassword"), newPwd);
             return 1;
         }
 
         /// <summary>
-        /// The password check every call makes is the whole verification.
+        /// Checks the device's admin password.
         /// </summary>
         public int VerifyPwd(string certPath, string certName, string certPwd, bool tls, bool certless, int timeout, string address, string remoteInstallPwd, string adminUser, string adminPwd)
         {
-            return Connect(address, remoteInstallPwd) == null ? -1 : 1;
+            string device = Connect(address, remoteInstallPwd, adminPwd);
+            if (device == null)
+            {
+                return -1;
+            }
+            return Matches(device, "adminPassword", adminPwd) ? 1 : Fail(address, "Authentication failed");
         }
 
         /// <summary>
@@ -152,14 +163,15 @@ namespace csRXOPwrapNC
         /// </summary>
         public int Reboot(string certPath, string certName, string certPwd, bool tls, bool certless, int timeout, string address, string remoteInstallPwd, string adminUser, string adminPwd)
         {
-            return Connect(address, remoteInstallPwd) == null ? -1 : 1;
+            return Connect(address, remoteInstallPwd, adminPwd) == null ? -1 : 1;
         }
 
         /// <summary>
         /// Reaches the device: its folder, or null after raising the failure. The first call to an
-        /// address sets the device's password; later calls must give the same one.
+        /// address sets the device's remote-install and admin passwords; every later call must give
+        /// the same remote-install password.
         /// </summary>
-        private static string Connect(string address, string remoteInstallPwd)
+        private static string Connect(string address, string remoteInstallPwd, string adminPwd)
         {
             if (Uri.CheckHostName(address) == UriHostNameType.Unknown)
             {
@@ -168,12 +180,10 @@ namespace csRXOPwrapNC
             }
             string root = Environment.GetEnvironmentVariable("RICOH_DEVICE_ROOT");
             string device = Path.Combine(string.IsNullOrEmpty(root) ? Path.Combine(Path.GetTempPath(), "ricoh-devices") : root, address);
-            string password = Path.Combine(Directory.CreateDirectory(device).FullName, "password");
-            if (!File.Exists(password))
-            {
-                File.WriteAllText(password, remoteInstallPwd ?? "");
-            }
-            else if (File.ReadAllText(password) != (remoteInstallPwd ?? ""))
+            Directory.CreateDirectory(device);
+            // Only ChangePwd and VerifyPwd check the admin password; here it is only kept on the first call.
+            Matches(device, "adminPassword", adminPwd);
+            if (!Matches(device, "password", remoteInstallPwd))
             {
                 Fail(address, "Authentication failed");
                 return null;
@@ -182,11 +192,25 @@ namespace csRXOPwrapNC
         }
 
         /// <summary>
+        /// Whether the password matches the one kept in the device's file, which the first call
+        /// writes (null counts as empty).
+        /// </summary>
+        private static bool Matches(string device, string file, string password)
+        {
+            string kept = Path.Combine(device, file);
+            if (!File.Exists(kept))
+            {
+                File.WriteAllText(kept, password ?? "");
+            }
+            return File.ReadAllText(kept) == (password ?? "");
+        }
+
+        /// <summary>
         /// Changes an installed product: 1 when done, 0 when the product is not installed.
         /// </summary>
-        private int Change(string address, string remoteInstallPwd, Action<string> change)
+        private int Change(string address, string remoteInstallPwd, string adminPwd, Action<string> change)
         {
-            string device = Connect(address, remoteInstallPwd);
+            string device = Connect(address, remoteInstallPwd, adminPwd);
             if (device == null)
             {
                 return -1;

@@ -142,10 +142,11 @@ namespace QuaveVio.DeviceManagement.Plugins.Ricoh.Tests
         public void ChangePasswordThenVerifyPassword_OnlyTheNewOneIsAccepted()
         {
             Set("NewPassword", "secret");
-            Act("ChangePassword");
+            IDeviceActionResult changed = Act("ChangePassword");
+            Assert.Equal((0, true), (changed.Code, changed.Success));
             IDeviceActionResult old = Act("VerifyPassword");
             Assert.Equal((502, false), (old.Code, old.Success));
-            Set("RemoteInstallPassword", "secret");
+            _device.Password = "secret";
             IDeviceActionResult verified = Act("VerifyPassword");
             Assert.Equal((0, true), (verified.Code, verified.Success));
         }
