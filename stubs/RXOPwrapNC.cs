@@ -128,14 +128,10 @@ namespace csRXOPwrapNC
 
         public int ChangePwd(string certPath, string certName, string certPwd, bool tls, bool certless, int timeout, string address, string remoteInstallPwd, string adminUser, string adminPwd, string newPwd)
         {
-            string device = Connect(address, remoteInstallPwd, adminPwd);
+            string device = ConnectAsAdmin(address, remoteInstallPwd, adminPwd);
             if (device == null)
             {
                 return -1;
-            }
-            if (!Matches(device, "adminPassword", adminPwd))
-            {
-                return Fail(address, "Authentication failed");
             }
             if (string.IsNullOrEmpty(newPwd))
             {
@@ -150,12 +146,7 @@ namespace csRXOPwrapNC
         /// </summary>
         public int VerifyPwd(string certPath, string certName, string certPwd, bool tls, bool certless, int timeout, string address, string remoteInstallPwd, string adminUser, string adminPwd)
         {
-            string device = Connect(address, remoteInstallPwd, adminPwd);
-            if (device == null)
-            {
-                return -1;
-            }
-            return Matches(device, "adminPassword", adminPwd) ? 1 : Fail(address, "Authentication failed");
+            return ConnectAsAdmin(address, remoteInstallPwd, adminPwd) == null ? -1 : 1;
         }
 
         /// <summary>
@@ -181,9 +172,24 @@ namespace csRXOPwrapNC
             string root = Environment.GetEnvironmentVariable("RICOH_DEVICE_ROOT");
             string device = Path.Combine(string.IsNullOrEmpty(root) ? Path.Combine(Path.GetTempPath(), "ricoh-devices") : root, address);
             Directory.CreateDirectory(device);
-            // Only ChangePwd and VerifyPwd check the admin password; here it is only kept on the first call.
+            // Only ConnectAsAdmin checks the admin password; here it is only kept on the first call.
             Matches(device, "adminPassword", adminPwd);
             if (!Matches(device, "password", remoteInstallPwd))
+            {
+                Fail(address, "Authentication failed");
+                return null;
+            }
+            return device;
+        }
+
+        /// <summary>
+        /// Reaches the device as Connect does, then checks its admin password: the folder, or null
+        /// after raising the failure.
+        /// </summary>
+        private static string ConnectAsAdmin(string address, string remoteInstallPwd, string adminPwd)
+        {
+            string device = Connect(address, remoteInstallPwd, adminPwd);
+            if (device != null && !Matches(device, "adminPassword", adminPwd))
             {
                 Fail(address, "Authentication failed");
                 return null;
