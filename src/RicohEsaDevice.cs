@@ -5,9 +5,9 @@
  * built for the SSO product id when the device has OMEnableSSOProvider on. Wrapper return codes
  * become StatusType codes, and anything below 500 counts as success. Negative codes raised through
  * the static wrapper event are stored per device address in a shared dictionary, which
- * GetErrorCode reads and PerformAction clears. The constructor must load configuration before the
- * settings are built, and Initialization must run before any action because it creates the
- * wrappers and that dictionary.
+ * GetErrorCode reads and PerformAction and GetStatus clear. The constructor must load
+ * configuration before the settings are built, and Initialization must run before any action
+ * because it creates the wrappers and that dictionary.
  */
 using csRXOPwrapNC;
 using QuaveVio.DeviceManagement.Contracts;
@@ -845,6 +845,8 @@ namespace QuaveVio.DeviceManagement.Plugins.Ricoh
                 // mapping fails.
                 Logger.LogError(string.Format("Cannot get Status on device : {0} ", device.Address), ex);
             }
+            // Clears the messages gathered for this address during the query, as PerformAction does.
+            RemoveHashedDeviceInfo(device.Address);
             return idevstatus;
         }
 
@@ -1078,8 +1080,8 @@ namespace QuaveVio.DeviceManagement.Plugins.Ricoh
                 {
                     devHashInfo.Code = iCode;
                     devHashInfo.Type = iType;
-                    // Messages are appended, so after two failures the text holds both and
-                    // GetErrorCode searches all of it, while Code and Type keep only the latest.
+                    // Messages are appended, so after two failures in one call the text holds both
+                    // and GetErrorCode searches all of it, while Code and Type keep only the latest.
                     devHashInfo.Message += sErrMsg;
                 }
                 else
@@ -1180,9 +1182,12 @@ namespace QuaveVio.DeviceManagement.Plugins.Ricoh
                 // PluginException with the original exception as its inner exception.
                 throw new PluginException(string.Format("Ricoh -> Cannot perform Action: {0} on Device : {1}", deviceAction.Name, device.Address), e);
             }
-            // Clears the messages gathered for this address during the action, so the next
-            // GetErrorCode call starts from new events.
-            RemoveHashedDeviceInfo(device.Address);
+            finally
+            {
+                // Clears the messages gathered for this address during the action, also when it
+                // fails, so the next GetErrorCode call starts from new events.
+                RemoveHashedDeviceInfo(device.Address);
+            }
             return actionResult;
         }
 
@@ -1409,8 +1414,8 @@ namespace QuaveVio.DeviceManagement.Plugins.Ricoh
                 else
                 {
                     int ssoResult = _ssoWrapper.Install(RicohCertPath, RicohCertName, RicohCertPWD, deviceSSL, deviceContext.Certless, ApplicationTimeout, deviceContext.Address, deviceContext.RemoteInstallPassword, deviceContext.AdminUserName, deviceContext.AdminPassword, deviceContext.SSOPackage, startAfterInstall);
-                    // Logged as successful when the SSO result is zero or more.
-                    Logger.LogInformation(string.Format("Installing SSO Provider {0}", ((ssoResult >= 0) ? "successful" : "failed")));
+                    // Logged as successful when the SSO result is positive, as for the main install.
+                    Logger.LogInformation(string.Format("Installing SSO Provider {0}", ((ssoResult > 0) ? "successful" : "failed")));
                 }
             }
             return actionResult;
@@ -1650,13 +1655,14 @@ namespace QuaveVio.DeviceManagement.Plugins.Ricoh
         }
 
         /// <summary>
-        /// Runs a status query and copies its code, using the same 500 boundary as GetStatus for
-        /// Success.
+        /// Runs a status query and copies its code, or Error (500) when the query fails, using the
+        /// same 500 boundary as GetStatus for Success.
         /// </summary>
         public IDeviceActionResult Refresh(IDevice device)
         {
             var stat = GetStatus(device);
-            return new DeviceActionResult { DeviceId = device.Id, Success = stat.Code < 500 ? true : false, Code = stat.Code };
+            int code = stat != null ? stat.Code : (int)StatusType.Error;
+            return new DeviceActionResult { DeviceId = device.Id, Success = code < 500 ? true : false, Code = code };
         }
 
         #endregion PerformAction
