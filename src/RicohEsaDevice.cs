@@ -42,9 +42,8 @@ namespace QuaveVio.DeviceManagement.Plugins.Ricoh
     {
         /// <summary>
         /// These codes serve as both status and action result Code values. GetStatus, PerformAction
-        /// and Refresh treat anything under 500 as success. GetErrorCode picks 501 to 503 from
-        /// wrapper messages as literal numbers, and Enum.Parse turns the numbers back into members,
-        /// so those literals must stay in step with these values.
+        /// and Refresh treat anything under Error (500) as success. GetErrorCode picks 501 to 503
+        /// from wrapper messages, and the numbers are cast back to members.
         /// </summary>
         private enum StatusType
         {
@@ -828,13 +827,13 @@ namespace QuaveVio.DeviceManagement.Plugins.Ricoh
                 int statusCode = GetDeviceStatusWithVersion(deviceContext, out version);
 
                 // Success follows the 500 boundary: Ready (300) succeeds and
-                // ErrorDeviceNotReachable (503) fails. Enum.Parse maps the integer text back to
-                // the member that picks the localized message.
+                // ErrorDeviceNotReachable (503) fails. The code is cast back to the member that
+                // picks the localized message.
                 idevstatus = new DeviceStatus
                 {
                     Code = statusCode,
-                    Message = GetLocalizedStatus((StatusType)Enum.Parse(typeof(StatusType), statusCode.ToString())),
-                    Success = (statusCode < 500) ? true : false
+                    Message = GetLocalizedStatus((StatusType)statusCode),
+                    Success = statusCode < (int)StatusType.Error
                 };
                 // Stores the version, or "-" when it is empty, under MessageInsertions.
                 idevstatus.AdditionalInformation.Add("MessageInsertions", (!string.IsNullOrEmpty(version)) ? version : "-");
@@ -907,7 +906,7 @@ namespace QuaveVio.DeviceManagement.Plugins.Ricoh
                 // Uses the messages the wrapper event stored for this address during the call. A
                 // recognised phrase gives 501, 502 or 503, and anything else gives 500.
                 int errorCode = GetErrorCode(deviceContext.Address);
-                returnStatus = (StatusType)(Enum.Parse(typeof(StatusType), errorCode.ToString()));
+                returnStatus = (StatusType)errorCode;
             }
             return (int)returnStatus;
         }
@@ -1171,7 +1170,7 @@ namespace QuaveVio.DeviceManagement.Plugins.Ricoh
                 // Success is recomputed from Code for every action and replaces whatever the
                 // action method set. NotInstalled (0) and Stopped (350) count as success; 500 and
                 // above count as failure.
-                actionResult.Success = actionResult.Code < 500 ? true : false;
+                actionResult.Success = actionResult.Code < (int)StatusType.Error;
                 Logger.LogInformation("Ricoh -> Performed Action : {0}, Device Ip : {1}, Success : {2}, State :{3}",
                     deviceAction.Name, device.Address, actionResult.Success, actionResult.Code);
             }
@@ -1236,7 +1235,7 @@ namespace QuaveVio.DeviceManagement.Plugins.Ricoh
         public static int GetErrorCode(string ip)
         {
             // 500 is the fallback when the address has no entry or no known phrase matches.
-            int returnErrorCode = 500;
+            int returnErrorCode = (int)StatusType.Error;
             DeviceHashInfo devHashInfo;
             // Static method reading the static dictionary, so Initialization must have run first.
             hashTable.TryGetValue(ip, out devHashInfo);
@@ -1247,15 +1246,15 @@ namespace QuaveVio.DeviceManagement.Plugins.Ricoh
                 string message = devHashInfo.Message.ToLower();
                 if (message.Contains("not installed"))
                 {
-                    returnErrorCode = 501;
+                    returnErrorCode = (int)StatusType.ErrorProductNotInstalled;
                 }
                 else if (message.Contains("authentication failed"))
                 {
-                    returnErrorCode = 502;
+                    returnErrorCode = (int)StatusType.ErrorAuthenticationFailed;
                 }
                 else if (message.Contains("device not reachable"))
                 {
-                    returnErrorCode = 503;
+                    returnErrorCode = (int)StatusType.ErrorDeviceNotReachable;
                 }
             }
             return returnErrorCode;
@@ -1434,7 +1433,7 @@ namespace QuaveVio.DeviceManagement.Plugins.Ricoh
             int returnCode = _ricohWrapper.Uninstall(RicohCertPath, RicohCertName, RicohCertPWD, deviceSSL, deviceContext.Certless, ApplicationTimeout, deviceContext.Address, deviceContext.RemoteInstallPassword, deviceContext.AdminUserName, deviceContext.AdminPassword);
             if (returnCode == 0 || returnCode == 1)
             {
-                actionResult.Code = 0;
+                actionResult.Code = (int)StatusType.NotInstalled;
             }
             else
             {
@@ -1466,7 +1465,7 @@ namespace QuaveVio.DeviceManagement.Plugins.Ricoh
                     actionResult.Code = GetDeviceStatus(deviceContext);
                     break;
                 case 0:
-                    actionResult.Code = 0;
+                    actionResult.Code = (int)StatusType.NotInstalled;
                     break;
                 default:
                     actionResult.Code = GetErrorCode(deviceContext.Address);
@@ -1502,7 +1501,7 @@ namespace QuaveVio.DeviceManagement.Plugins.Ricoh
                     actionResult.Code = GetDeviceStatus(deviceContext);
                     break;
                 case 0:
-                    actionResult.Code = 0;
+                    actionResult.Code = (int)StatusType.NotInstalled;
                     break;
                 default:
                     actionResult.Code = GetErrorCode(deviceContext.Address);
@@ -1523,10 +1522,10 @@ namespace QuaveVio.DeviceManagement.Plugins.Ricoh
             {
                 case 1:
                 case 2:
-                    actionResult.Code = 350;
+                    actionResult.Code = (int)StatusType.Stopped;
                     break;
                 case 0:
-                    actionResult.Code = 0;
+                    actionResult.Code = (int)StatusType.NotInstalled;
                     break;
                 default:
                     actionResult.Code = GetErrorCode(deviceContext.Address);
@@ -1571,7 +1570,7 @@ namespace QuaveVio.DeviceManagement.Plugins.Ricoh
                     actionResult.Code = GetDeviceStatus(deviceContext);
                     break;
                 case 0:
-                    actionResult.Code = 0;
+                    actionResult.Code = (int)StatusType.NotInstalled;
                     break;
                 default:
                     actionResult.Code = GetErrorCode(deviceContext.Address);
@@ -1597,7 +1596,7 @@ namespace QuaveVio.DeviceManagement.Plugins.Ricoh
                     actionResult.Success = true;
                     break;
                 case 0:
-                    actionResult.Code = 0;
+                    actionResult.Code = (int)StatusType.NotInstalled;
                     break;
                 default:
                     actionResult.Code = GetErrorCode(deviceContext.Address);
@@ -1621,7 +1620,7 @@ namespace QuaveVio.DeviceManagement.Plugins.Ricoh
                     actionResult.Success = true;
                     break;
                 case 0:
-                    actionResult.Code = 0;
+                    actionResult.Code = (int)StatusType.NotInstalled;
                     break;
                 default:
                     actionResult.Code = GetErrorCode(deviceContext.Address);
@@ -1645,7 +1644,7 @@ namespace QuaveVio.DeviceManagement.Plugins.Ricoh
                     actionResult.Success = true;
                     break;
                 case 0:
-                    actionResult.Code = 0;
+                    actionResult.Code = (int)StatusType.NotInstalled;
                     break;
                 default:
                     actionResult.Code = GetErrorCode(deviceContext.Address);
@@ -1662,7 +1661,7 @@ namespace QuaveVio.DeviceManagement.Plugins.Ricoh
         {
             var stat = GetStatus(device);
             int code = stat != null ? stat.Code : (int)StatusType.Error;
-            return new DeviceActionResult { DeviceId = device.Id, Success = code < 500 ? true : false, Code = code };
+            return new DeviceActionResult { DeviceId = device.Id, Success = code < (int)StatusType.Error, Code = code };
         }
 
         #endregion PerformAction
