@@ -45,12 +45,8 @@ namespace QuaveVio.DeviceManagement.Plugins.Ricoh
                }
           }
 
-		 /// <summary>
-		 /// The property name is spelled differently from its key; lookup goes by the key, so the
-		 /// config file must use ApplicationTimeout.
-		 /// </summary>
 		 [ConfigurationProperty("ApplicationTimeout", DefaultValue = 180, IsKey = false, IsRequired = false)]
-		 public int ApplicationTimout
+		 public int ApplicationTimeout
 		 {
 			 get
 			 {
