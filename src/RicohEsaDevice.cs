@@ -1684,13 +1684,11 @@ namespace QuaveVio.DeviceManagement.Plugins.Ricoh
             // Null or empty input returns a new empty list rather than null.
             if (items == null || items.Count <= 0)
             {
-                items = new List<IFolderItem>();
-                return items;
+                return new List<IFolderItem>();
             }
             // Folders pass through untouched; only files are classified.
             foreach (IFolderItem item in items.Where(i => !i.IsFolder))
             {
-                IFolderItem fi = item;
                 bool isCP;
                 // isCP tells which descriptor was found. When neither is found, or the file is not
                 // a zip, isCP is false and dalpObj is null.
@@ -1699,14 +1697,14 @@ namespace QuaveVio.DeviceManagement.Plugins.Ricoh
                 {
                     if (dalpObj != null && _configSection.RicohProductId != dalpObj.Information.ProductId)
                     {
-                        fi.Group = res.InvalidPackages;
+                        item.Group = res.InvalidPackages;
                         // Clearing dalpObj also skips the metadata update below, so a package for
                         // another product gets no metadata.
                         dalpObj = null;
                     }
                     else
                     {
-                        fi.Group = res.ClientPackages;
+                        item.Group = res.ClientPackages;
                     }
                 }
                 else
@@ -1715,59 +1713,59 @@ namespace QuaveVio.DeviceManagement.Plugins.Ricoh
                     // below then moves it to the invalid group.
                     if (dalpObj != null && _configSection.RicohSSOProductId != dalpObj.Information.ProductId)
                     {
-                        fi.Group = res.InvalidPackages;
+                        item.Group = res.InvalidPackages;
                         dalpObj = null;
                     }
                     else
                     {
-                        fi.Group = res.SSOPackages;
+                        item.Group = res.SSOPackages;
                     }
                 }
                 // Metadata is created when absent, so the keys below can be added.
-                if (fi.Metadata == null)
+                if (item.Metadata == null)
                 {
-                    fi.Metadata = new Dictionary<string, string>();
+                    item.Metadata = new Dictionary<string, string>();
                 }
 
                 if (dalpObj == null)
                 {
-                    fi.Group = res.InvalidPackages;
+                    item.Group = res.InvalidPackages;
                 }
                 else
                 {
                     // Each key is added when missing and overwritten when present, so processing a
                     // replaced file again refreshes its metadata.
-                    if (!fi.Metadata.ContainsKey("ProductId"))
+                    if (!item.Metadata.ContainsKey("ProductId"))
                     {
-                        fi.Metadata.Add("ProductId", dalpObj.Information.ProductId);
+                        item.Metadata.Add("ProductId", dalpObj.Information.ProductId);
                     }
                     else
                     {
-                        fi.Metadata["ProductId"] = dalpObj.Information.ProductId;
+                        item.Metadata["ProductId"] = dalpObj.Information.ProductId;
                     }
-                    if (!fi.Metadata.ContainsKey("Title"))
+                    if (!item.Metadata.ContainsKey("Title"))
                     {
-                        fi.Metadata.Add("Title", dalpObj.Information.Title);
-                    }
-                    else
-                    {
-                        fi.Metadata["Title"] = dalpObj.Information.Title;
-                    }
-                    if (!fi.Metadata.ContainsKey("Description"))
-                    {
-                        fi.Metadata.Add("Description", dalpObj.Information.Description);
+                        item.Metadata.Add("Title", dalpObj.Information.Title);
                     }
                     else
                     {
-                        fi.Metadata["Description"] = dalpObj.Information.Description;
+                        item.Metadata["Title"] = dalpObj.Information.Title;
                     }
-                    if (!fi.Metadata.ContainsKey("Version"))
+                    if (!item.Metadata.ContainsKey("Description"))
                     {
-                        fi.Metadata.Add("Version", dalpObj.Information.ApplicationVersion);
+                        item.Metadata.Add("Description", dalpObj.Information.Description);
                     }
                     else
                     {
-                        fi.Metadata["Version"] = dalpObj.Information.ApplicationVersion;
+                        item.Metadata["Description"] = dalpObj.Information.Description;
+                    }
+                    if (!item.Metadata.ContainsKey("Version"))
+                    {
+                        item.Metadata.Add("Version", dalpObj.Information.ApplicationVersion);
+                    }
+                    else
+                    {
+                        item.Metadata["Version"] = dalpObj.Information.ApplicationVersion;
                     }
                 }
             }
