@@ -702,7 +702,7 @@ namespace QuaveVio.DeviceManagement.Plugins.Ricoh
             RicohCertPWD = _configSection.RicohCertificationPassword;
             RefreshInterval = _configSection.RefreshInterval;
             XletSocketTimeout = _configSection.XletSocketTimeout * 1000;                //XletSocketTimeout parameter should be sent as milliseconds
-            ApplicationTimeout = _configSection.ApplicationTimeout * 1000;               //ApplicationTimeout parameter should be sent as milliseconds
+            ApplicationTimeout = _configSection.ApplicationTimeout * 1000;              //ApplicationTimeout parameter should be sent as milliseconds
             ShowSmartPanelCompatibilityMode = _configSection.ShowSmartPanelCompatibilityMode;
         }
 
